@@ -49,6 +49,8 @@ namespace Elmerel.Testing3D
         {
             // Set-up the graphics device and window.
             Graphics = new GraphicsDeviceManager(this);
+            // Terrain and Skybox use 32-bit indices, which need the HiDef profile.
+            Graphics.GraphicsProfile = GraphicsProfile.HiDef;
             Content.RootDirectory = "Content";
         }
 
