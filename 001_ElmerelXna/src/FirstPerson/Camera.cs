@@ -115,9 +115,9 @@ namespace Elmerel.Xna.FirstPerson
             if (!Game.IsActive)
                 return;
 
-            // Sensitivity is not used here; each pixel of offset turns 0.1 degrees.
-            Yaw -= MathHelper.ToRadians((Mouse.GetState().X - Game.GraphicsDevice.Viewport.Width / 2) * 0.1f);
-            Pitch -= MathHelper.ToRadians((Mouse.GetState().Y - Game.GraphicsDevice.Viewport.Height / 2) * 0.1f);
+            // Each pixel of offset turns Sensitivity degrees.
+            Yaw -= MathHelper.ToRadians((Mouse.GetState().X - Game.GraphicsDevice.Viewport.Width / 2) * Sensitivity);
+            Pitch -= MathHelper.ToRadians((Mouse.GetState().Y - Game.GraphicsDevice.Viewport.Height / 2) * Sensitivity);
 
             // Lerp with 0.85 each update moves most of the way toward the target rotation,
             // smoothing the mouse movement.
