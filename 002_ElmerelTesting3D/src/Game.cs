@@ -159,8 +159,8 @@ namespace Elmerel.Testing3D
                 this.Exit();
             }
 
-            // Toggle full-screen mode.
-            if (this.KeyboardState.IsKeyDown(Keys.F))
+            // Toggle full-screen mode once a press.
+            if (this.KeyboardState.IsKeyDown(Keys.F) && this.LastKeyboardState.IsKeyUp(Keys.F))
             {
                 // The back buffer is sized to the display before the switch, so full screen runs
                 // at the monitor's resolution.
