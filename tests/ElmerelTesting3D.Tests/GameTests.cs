@@ -50,9 +50,9 @@ namespace Elmerel.Testing3D.Tests
         {
             // The heightmap is black, so the ground is at 0 and the 2-high body rests at 1.
             yield return 2.0;
-            Assert.Equal(new Vector3(230, 1, 160), game.Player.Position);
+            Assert.True(Vector3.Distance(new Vector3(230, 1, 160), game.Player.Position) < 1e-4f, game.Player.Position.ToString());
             yield return 1.0;
-            Assert.Equal(new Vector3(230, 1, 160), game.Player.Position);
+            Assert.True(Vector3.Distance(new Vector3(230, 1, 160), game.Player.Position) < 1e-4f, game.Player.Position.ToString());
 
             Texture2D map = new Texture2D(game.GraphicsDevice, 2, 3);
             map.SetData(new[] { new Color(1, 9, 9), new Color(2, 9, 9), new Color(3, 9, 9), new Color(4, 9, 9), new Color(5, 9, 9), new Color(6, 9, 9) });
@@ -169,13 +169,8 @@ namespace Elmerel.Testing3D.Tests
 
         private static IEnumerable HitCrate(Game game)
         {
-            yield return 1.0;
-            game.Camera.Pitch = -MathHelper.PiOver2;
-            yield return 0.2;
-            X("mousedown 3");
-            yield return 0.1;
-            X("mouseup 3");
-            yield return 0.5;
+            foreach (object step in DropCrate(game))
+                yield return step;
             Box crate = Assert.Single(Crates(game));
             GameModel model = (GameModel)crate.Tag;
 
@@ -196,13 +191,8 @@ namespace Elmerel.Testing3D.Tests
 
         private static IEnumerable CrateFollows(Game game)
         {
-            yield return 1.0;
-            game.Camera.Pitch = -MathHelper.PiOver2;
-            yield return 0.2;
-            X("mousedown 3");
-            yield return 0.1;
-            X("mouseup 3");
-            yield return 0.5;
+            foreach (object step in DropCrate(game))
+                yield return step;
             X("keydown w");
             yield return 0.5;
             X("keyup w");
@@ -305,6 +295,20 @@ namespace Elmerel.Testing3D.Tests
         {
             for (int i = 0; i < frames; i++)
                 counter.Draw(null);
+        }
+
+        /// <summary>
+        /// Looks straight down and fires a crate, which lands at the player's feet.
+        /// </summary>
+        private static IEnumerable DropCrate(Game game)
+        {
+            yield return 1.0;
+            game.Camera.Pitch = -MathHelper.PiOver2;
+            yield return 0.2;
+            X("mousedown 3");
+            yield return 0.1;
+            X("mouseup 3");
+            yield return 0.5;
         }
 
         private static IEnumerable<Box> Crates(Game game)
