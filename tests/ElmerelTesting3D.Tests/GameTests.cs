@@ -259,6 +259,8 @@ namespace Elmerel.Testing3D.Tests
             Assert.True(game.GraphicsDevice.PresentationParameters.IsFullScreen);
             Assert.Equal(game.GraphicsDevice.DisplayMode.Width, game.GraphicsDevice.PresentationParameters.BackBufferWidth);
 
+            // Under Xvfb no window manager gives the full-screen window the keyboard focus back.
+            X("search --name Testing3D windowfocus");
             X("keydown Escape");
             yield return 1.0;
             throw new XunitException("Escape did not end the game");
