@@ -55,9 +55,9 @@ namespace Elmerel.Xna
                     effect.EnableDefaultLighting();
                     effect.AmbientLightColor = Color.White.ToVector3();
 
-                    // World is applied before the entity transform, so it acts as an offset in the
-                    // entity's local space.
-                    effect.World = World * Entity.WorldTransform * transforms[mesh.ParentBone.Index];
+                    // The bone transform places the mesh in the model; World then acts in the
+                    // entity's local space, before the entity transform.
+                    effect.World = transforms[mesh.ParentBone.Index] * World * Entity.WorldTransform;
                     effect.View = (Game as Elmerel.Xna.Game).Camera.View;
                     effect.Projection = (Game as Elmerel.Xna.Game).Camera.Projection;
                 }

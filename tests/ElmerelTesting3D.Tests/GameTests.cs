@@ -150,7 +150,14 @@ namespace Elmerel.Testing3D.Tests
             X("mouseup 3");
             yield return null;
             Box crate = Assert.Single(Crates(game));
-            Assert.Contains((GameModel)crate.Tag, game.Components);
+            GameModel model = (GameModel)crate.Tag;
+            Assert.Contains(model, game.Components);
+
+            // A mesh one unit up in the model is drawn three up from the crate, the model being scaled by 3.
+            model.Model.Root.Transform = Matrix.CreateTranslation(0, 1, 0);
+            model.Draw(null);
+            Matrix world = ((BasicEffect)model.Model.Meshes[0].Effects[0]).World;
+            Assert.True(Vector3.Distance(crate.Position + new Vector3(0, 3, 0), world.Translation) < 1e-3f, world.Translation.ToString());
 
             X("keydown Control_L");
             X("mousedown 1");
