@@ -44,7 +44,7 @@ namespace Elmerel.Xna.FirstPerson
 
         /// <summary>
         /// Direction vectors come from Matrix, which is set in Update, so before the first Update
-        /// they use the default matrix.
+        /// they use the identity matrix.
         /// </summary>
         public Vector3 Forward
         {
@@ -81,6 +81,7 @@ namespace Elmerel.Xna.FirstPerson
             Position = Vector3.Zero;
             Target = Vector3.Zero;
             Rotation = Quaternion.Identity;
+            Matrix = Matrix.Identity;
             Sensitivity = 0.1f;
         }
 
