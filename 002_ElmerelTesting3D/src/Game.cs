@@ -240,8 +240,8 @@ namespace Elmerel.Testing3D
             // Any exception here ends this frame's pass over the entities and is ignored.
             try
             {
-                // Move boxes toward player
-                foreach (BEPUphysics.Entities.Entity e in Space.Entities)
+                // Move boxes toward player; a copy is walked, as balls are removed on the way.
+                foreach (BEPUphysics.Entities.Entity e in new List<Entity>(Space.Entities))
                 {
                     if (e is Box && e.Tag != null)
                     {
