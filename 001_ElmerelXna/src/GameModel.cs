@@ -31,8 +31,8 @@ namespace Elmerel.Xna
         protected override void LoadContent()
         {
             Model = Game.Content.Load<Model>(AssetName);
-            // A new Random per load seeded from the clock, so models loaded within the same tick
-            // can get the same colour.
+            // A new Random per load; on .NET each one draws its own seed, so models loaded within
+            // the same tick still get colours of their own.
             Random random = new Random();
             texture = new Texture2D(Game.GraphicsDevice, 1, 1);
             // A 1x1 texture makes the whole model that one colour under the default lighting.
