@@ -169,7 +169,7 @@ namespace Elmerel.Testing3D
                 // The camera is initialized again after the switch so that it is set up for the
                 // new back buffer.
                 this.Graphics.ToggleFullScreen();
-                ((GameComponent)this.Camera).Initialize();
+                this.Camera.Initialize();
             }
 
             // Update the physics simulation.
@@ -209,7 +209,7 @@ namespace Elmerel.Testing3D
                             // geometry has no effect.
                             if (game_model != null && game_model.Entity is Box && otherCollidable.Entity != null)
                             {
-                                Components.Remove(game_model as IGameComponent);
+                                Components.Remove(game_model);
                                 Space.Remove(otherCollidable.Entity);
                             }
                         }
