@@ -203,13 +203,13 @@ namespace Elmerel.Testing3D
                         {
                             // Only balls and crates carry a GameModel tag, so untagged entities
                             // such as the big block are never removed here.
-                            GameModel game_model = otherCollidable.Entity.Tag as GameModel;
+                            GameModel gameModel = otherCollidable.Entity.Tag as GameModel;
 
                             // Only crates are removed. A ball hitting another ball or untagged
                             // geometry has no effect.
-                            if (game_model != null && game_model.Entity is Box && otherCollidable.Entity != null)
+                            if (gameModel != null && gameModel.Entity is Box && otherCollidable.Entity != null)
                             {
-                                Components.Remove(game_model);
+                                Components.Remove(gameModel);
                                 Space.Remove(otherCollidable.Entity);
                             }
                         }
