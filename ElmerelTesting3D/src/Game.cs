@@ -119,14 +119,14 @@ namespace Elmerel.Testing3D
                 "Models/Cube"), out vertices, out indices);
             // The cube model is scaled by 512 on every axis with no rotation or offset, which
             // makes one large solid block.
-            BEPUphysics.MathExtensions.AffineTransform albumCoverTransform = new BEPUphysics.MathExtensions.AffineTransform(
+            BEPUphysics.MathExtensions.AffineTransform bigCubeTransform = new BEPUphysics.MathExtensions.AffineTransform(
             new Vector3(512, 512, 512),
             Quaternion.Identity,
             new Vector3(0, 0, 0));
-            MobileMesh albumCover = new MobileMesh(vertices, indices, albumCoverTransform, BEPUphysics.CollisionShapes.MobileMeshSolidity.Solid);
+            MobileMesh bigCube = new MobileMesh(vertices, indices, bigCubeTransform, BEPUphysics.CollisionShapes.MobileMeshSolidity.Solid);
             // Placed at 256 on X and Z, at ground level on Y.
-            albumCover.Position = new Vector3(256, 0, 256);
-            Space.Add(albumCover);
+            bigCube.Position = new Vector3(256, 0, 256);
+            Space.Add(bigCube);
 
             // Call super.Initialize to enumerate through components.
             base.Initialize();
