@@ -78,16 +78,14 @@ namespace Elmerel.Testing3D
             Skybox = new Skybox(this, "Skybox/Skybox", 500f);
 
             // Create the camera.
-            Camera camera = new Camera(this);
+            Camera = new Camera(this);
             // The view starts turned 70 degrees in yaw and level in pitch.
-            camera.Yaw = MathHelper.ToRadians(70);
-            camera.Pitch = MathHelper.ToRadians(0);
-            Camera = camera;
+            Camera.Yaw = MathHelper.ToRadians(70);
+            Camera.Pitch = MathHelper.ToRadians(0);
 
             // Create the player.
-            Player player = new Player(this, Camera);
-            player.Position = new Vector3(230, 5, 160);
-            Player = player;
+            Player = new Player(this, Camera);
+            Player.Position = new Vector3(230, 5, 160);
 
             // Create the game hud.
             Hud = new GameHud(this);
