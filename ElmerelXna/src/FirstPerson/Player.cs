@@ -57,8 +57,8 @@ namespace Elmerel.Xna.FirstPerson
 
             // Forward is built from yaw alone so looking up or down does not tilt walking
             // direction.
-            Vector3 Frontwards = Vector3.Normalize(Vector3.Transform(Vector3.Forward, Matrix.CreateFromAxisAngle(Vector3.Up, Camera.Yaw)));
-            Vector3 Sidewards = Vector3.Normalize(Vector3.Cross(Camera.Up, Camera.Forward));
+            Vector3 frontwards = Vector3.Normalize(Vector3.Transform(Vector3.Forward, Matrix.CreateFromAxisAngle(Vector3.Up, Camera.Yaw)));
+            Vector3 sidewards = Vector3.Normalize(Vector3.Cross(Camera.Up, Camera.Forward));
 
             // Forward, back, left, right
             if (CurrentKeyboardState.IsKeyDown(Keys.LeftShift))
@@ -67,14 +67,14 @@ namespace Elmerel.Xna.FirstPerson
             Vector3 force = Vector3.Zero; 
             
             if (CurrentKeyboardState.IsKeyDown(Keys.W))
-                force = force + Frontwards;
+                force = force + frontwards;
             if (CurrentKeyboardState.IsKeyDown(Keys.S))
-                force = force - Frontwards;
+                force = force - frontwards;
 
             if (CurrentKeyboardState.IsKeyDown(Keys.A))
-                force = force + Sidewards;
+                force = force + sidewards;
             if (CurrentKeyboardState.IsKeyDown(Keys.D))
-                force = force - Sidewards;
+                force = force - sidewards;
 
             // Normalizing before scaling keeps diagonal movement as fast as straight movement; the
             // zero check avoids normalizing a zero vector.
