@@ -239,7 +239,7 @@ namespace Elmerel.Testing3D
             try
             {
                 // Move boxes toward player; a copy is walked, as balls are removed on the way.
-                foreach (BEPUphysics.Entities.Entity e in new List<Entity>(Space.Entities))
+                foreach (Entity e in new List<Entity>(Space.Entities))
                 {
                     if (e is Box && e.Tag != null)
                     {
